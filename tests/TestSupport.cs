@@ -112,7 +112,6 @@ namespace EvritraPatchUtility.Tests
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
             info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + eventLogStore;
-            info.EnvironmentVariables["MONO_IOMAP"] = "all";
             using (Process process = Process.Start(info))
             {
                 output = process.StandardOutput.ReadToEnd();
