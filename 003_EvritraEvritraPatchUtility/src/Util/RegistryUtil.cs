@@ -18,16 +18,16 @@ namespace Evritra.EvritraPatchUtility.Util
                 using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Default))
                 using (RegistryKey key = baseKey.OpenSubKey(keyPath))
                 {
-                    if (key != null && key.GetValue(valueName) != null && key.GetValueKind(valueName) == kind)
+                    object data = key == null ? null : key.GetValue(valueName);
+                    if (data != null && key.GetValueKind(valueName) == kind)
                     {
-                        value = (T)key.GetValue(valueName);
+                        value = (T)data;
                         return true;
                     }
                 }
             }
             catch (Exception)
             {
-                value = default(T);
             }
             return false;
         }
