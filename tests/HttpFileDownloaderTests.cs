@@ -34,8 +34,9 @@ namespace EvritraPatchUtility.Tests
         [Fact]
         public void DownloadFileReportsFailuresAsStatus()
         {
-            using (PatchServer server = new PatchServer("a.exe"))
+            using (PatchServer server = new PatchServer("a.exe", "cut.exe"))
             {
+                Assert.Equal(HttpStatusCode.ExpectationFailed, m_downloader.DownloadFile(server.Uri("cut.exe"), Dir, true).HttpStatus);
                 Assert.Equal(HttpStatusCode.NotFound, m_downloader.DownloadFile(server.Uri("missing.exe"), Dir, true).HttpStatus);
                 Assert.Equal(HttpStatusCode.NotModified, m_downloader.DownloadFile(server.Uri("a.exe"), PatchServer.Date, Dir, true).HttpStatus);
 

@@ -14,7 +14,8 @@ namespace EvritraPatchUtility.Tests
 {
     /// <summary>
     /// Serves the named files on 127.0.0.1 with a fixed Last-Modified date, answers HEAD, 404 for
-    /// other names and 304 when If-Modified-Since is not before that date.
+    /// other names and 304 when If-Modified-Since is not before that date. "cut.exe" announces one
+    /// byte more than it sends, then drops the connection.
     /// </summary>
     internal sealed class PatchServer : IDisposable
     {
@@ -71,11 +72,16 @@ namespace EvritraPatchUtility.Tests
                 {
                     byte[] body = Content(file);
                     response.Headers.Add("Last-Modified", Date.ToString("R"));
-                    response.ContentLength64 = body.Length;
+                    response.ContentLength64 = body.Length + (file == "cut.exe" ? 1 : 0);
                     if (context.Request.HttpMethod != "HEAD")
                     {
                         response.OutputStream.Write(body, 0, body.Length);
                     }
+                }
+                if (file == "cut.exe")
+                {
+                    response.Abort();
+                    continue;
                 }
                 response.Close();
             }

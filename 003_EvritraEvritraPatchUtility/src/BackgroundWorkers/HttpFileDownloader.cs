@@ -147,7 +147,7 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
             int blockSize = 1024;
             // The buffer has one spare byte, but reads never fill more than blockSize bytes.
             byte[] buffer = new byte[blockSize + 1];
-            int totalBytesRead = 0;
+            long totalBytesRead = 0;
             int bytesRead;
             long ContentLength = 0;
             try
@@ -225,15 +225,15 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
                         bytesRead = reader.Read(buffer, 0, blockSize);
                     }
 
-                    // Both branches record the same status, so a short read is not told apart from
-                    // a complete one.
-                    if (ContentLength == totalBytesRead)
+                    // A body shorter than its Content-Length fails like a read error; an unknown
+                    // length (-1) counts as complete.
+                    if (ContentLength == totalBytesRead || ContentLength == -1)
                     {
                         fileInfo.HttpStatus = resp.StatusCode;
                     }
                     else
                     {
-                        fileInfo.HttpStatus = resp.StatusCode;
+                        fileInfo.HttpStatus = HttpStatusCode.ExpectationFailed;
                     }
                 }
 
