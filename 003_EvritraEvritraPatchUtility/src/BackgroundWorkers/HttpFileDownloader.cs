@@ -256,6 +256,7 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
                 if (errResp != null)
                 {
                     fileInfo.HttpStatus = errResp.StatusCode;
+                    errResp.Close();
                 }
                 else
                 {
@@ -276,11 +277,16 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
             }
             finally
             {
-                // Both streams are closed in finally, so a partial file is released even after an
-                // error. A partial file is not deleted.
+                // Both streams and the response are closed in finally, so a partial file and the
+                // connection are released even after an error. A partial file is not deleted.
                 if (reader != null)
                 {
                     reader.Close();
+                }
+
+                if (resp != null)
+                {
+                    resp.Close();
                 }
 
                 if (writer != null)
@@ -336,12 +342,17 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
             catch (System.Net.WebException e)
             {
                 EventLogger.WriteException(String.Format("WebException in HttpFileDownloader.DateLastModified. Error message: {0}", e.Message));
+                if (e.Response != null) e.Response.Close();
                 modifiedDate = null;
             }
             catch (Exception e)
             {
                 EventLogger.WriteException(String.Format("Exception in HttpFileDownloader.DateLastModified. Error message: {0}", e.Message));
                 modifiedDate = null;
+            }
+            finally
+            {
+                if (resp != null) resp.Close();
             }
 
 
@@ -391,10 +402,15 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
             catch (System.Net.WebException e)
             {
                 EventLogger.WriteException(String.Format("WebException in HttpFileDownloader.CheckFile. Error message: {0}", e.Message));
+                if (e.Response != null) e.Response.Close();
             }
             catch (Exception e)
             {
                 EventLogger.WriteException(String.Format("Exception in HttpFileDownloader.CheckFile. Error message: {0}", e.Message));
+            }
+            finally
+            {
+                if (resp != null) resp.Close();
             }
 
             return isfileExist;
