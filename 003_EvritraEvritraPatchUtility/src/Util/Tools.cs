@@ -17,6 +17,7 @@ namespace Evritra.EvritraPatchUtility.Util
 	class Tools
 	{
 		private static OmnitureMetricCollectionAgent m_MetricCollectionAgent = null;
+		private static String m_Source = "";
 
 		/// <summary>
 		/// Sends install feedback once per call. The agent is built once and reused for the life of
@@ -30,7 +31,6 @@ namespace Evritra.EvritraPatchUtility.Util
 			String OSbit = "";
 			String OScountry = "unknown";
 			String OSlanguage = "unknown";
-			String Source = "";
 			// For any non-success outcome, feedback is dropped when the host name cannot be
 			// resolved. Successes skip this check.
 			if((patchExists==false)||(patchInstalled==false)||(usercomment!="success"))
@@ -64,7 +64,7 @@ namespace Evritra.EvritraPatchUtility.Util
 					}
 					// Indexes 0, 1, 3, 4, 7 and 6, in that order, must exist in CrashInfo. If not,
 					// the exception is swallowed and nothing is sent.
-					Source = CrashInformation.CrashInfo[0] + "_"
+					m_Source = CrashInformation.CrashInfo[0] + "_"
 							  + CrashInformation.CrashInfo[1] + "_"
 							  + CrashInformation.CrashInfo[3] + "_"
 							  + CrashInformation.CrashInfo[4] + "_"
@@ -86,7 +86,7 @@ namespace Evritra.EvritraPatchUtility.Util
 					// Collection is switched on only around the single send, and off again right
 					// after.
 					m_MetricCollectionAgent.DataCollectionAllowed = true;
-					m_MetricCollectionAgent.LogWERActivity(Source, patchExists, patchInstalled, usercomment);
+					m_MetricCollectionAgent.LogWERActivity(m_Source, patchExists, patchInstalled, usercomment);
 					m_MetricCollectionAgent.DataCollectionAllowed = false;// always set as false, only for sending.
 				}
 			}
