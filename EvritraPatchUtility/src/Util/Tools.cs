@@ -35,16 +35,16 @@ namespace Evritra.EvritraPatchUtility.Util
 			// resolved. Successes skip this check.
 			if((patchExists==false)||(patchInstalled==false)||(usercomment!="success"))
 			{
-				bool result = false;
+				bool hostNotFound = false;
 				try
 				{
-					IPHostEntry host = Dns.GetHostEntry("patches.example");
+					Dns.GetHostEntry("patches.example");
 				}
 				catch
 				{
-					result = true;
+					hostNotFound = true;
 				}
-				if (result)
+				if (hostNotFound)
 				{
 					return;
 				}
